@@ -25,8 +25,7 @@ namespace AppServer
             }
             conexion = new SqliteConnection("Data Source=:memory:");
             conexion.Open();
-            string carpeta = Path.GetDirectoryName(typeof(ServicioKNmRpcos).Assembly.Location);
-            Ejecutar(File.ReadAllText(Path.Combine(carpeta, "datos.sql")));
+            Ejecutar(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "datos.sql")));
         }
 
         static SqliteCommand Comando(string sql, object[] valores)
