@@ -49,16 +49,12 @@ namespace KNmRpcosBD
                 return rsltado;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                // The server may already have applied the changes, so they are not sent again:
+                // the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                Object rsltado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rsltado == null)
-                {
-                    return DBNull.Value;
-                }
-                return rsltado;
-
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -507,14 +503,11 @@ namespace KNmRpcosBD
 pDataOUT = ListOUT;
                 return rsltado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                // The statement may already have run on the server, so it is not executed again.
                 InicializaServer();
-                Object[] ListIN = (Object[])pDataIN;
-                Object[] ListOUT;
-                int rsltado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
-                pDataOUT = ListOUT;
-                return rsltado;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
 
             catch (Exception e)
@@ -557,12 +550,16 @@ pDataOUT = ListOUT;
 
         /// <summary>
         /// The endpoint values are kept so InicializaServer can rebuild the same channel later.
-        /// Calling this again replaces com without closing the previous channel.
+        /// Calling this again aborts the previous channel before replacing com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<KNmRpcosBD.ServiceReference.IKNmRpcosWCF>(valueA, valueB).Channel;
         }
 

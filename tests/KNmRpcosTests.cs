@@ -174,6 +174,10 @@ namespace KNmRpcosBD.Tests
                 int leidas;
                 object[] filas = (object[])rpcos.AS_GetRecords("EMPRESAS", -1, out leidas, 0, "SELECT NOM_EMPR FROM EMPRESAS WHERE COD_EMPR >= 20", ref parametros, ref propios);
                 Assert.Equal(new object[] { new object[] { "Cambiada" }, new object[] { "Cambiada" } }, filas);
+
+                // Mono reports the dropped session as a timeout, after which the changes are not sent again.
+                Reiniciar();
+                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => rpcos.AS_ApplyUpdates("EMPRESAS", new object[] { new object[] { 22, "Veintidos" } }, -1, out errores, ref propios)).Message);
             }
         }
 
@@ -191,6 +195,9 @@ namespace KNmRpcosBD.Tests
             using (KNmRpcos rpcos = Conectar("admin", "admin"))
             {
                 Reiniciar();
+                Object salida;
+                string error;
+                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => rpcos.EjecutarSQL(new object[] { "UPDATE PROGRAMAS SET SALIDAS = 0" }, out salida, out error)).Message);
                 Assert.Equal(new object[] { "Administrador" }, (object[])Filas(rpcos, "SELECT NOMBRE FROM USUARIOS WHERE USUARIO = 'admin'")[0]);
                 Reiniciar();
                 int leidas;
