@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using Midas;
 using System;
 using System.Runtime.InteropServices;
@@ -92,7 +91,7 @@ namespace KNmRpcosBD
 
             try
             {
-                Object result = (com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData));
+                Object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData);
                 // Params is reset to an empty string after a successful call, so the caller never
                 // gets the returned parameter array back.
                 Params = "";
@@ -105,7 +104,7 @@ namespace KNmRpcosBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                Object result = (com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData));
+                Object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -114,7 +113,7 @@ namespace KNmRpcosBD
                 // A timeout is handled the same way as a dropped connection: reconnect, log in
                 // again, and retry once.
                 InicializaServer();
-                Object result = (com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData));
+                Object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ListP, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -432,8 +431,7 @@ namespace KNmRpcosBD
             {
                 Object[] ListIN = (Object[])pDataIN;
 
-                int rsltado = com.GenerarRMT(ListIN);
-                return rsltado;
+                return com.GenerarRMT(ListIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -580,7 +578,7 @@ pDataOUT = ListOUT;
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)((System.ServiceModel.IClientChannel)com)).Close();
+                    ((System.ServiceModel.IClientChannel)com).Close();
                 }
             }
         }
