@@ -21,12 +21,12 @@ namespace KNmRpcosBD
             {
                 // A null result is turned into DBNull.Value so the COM caller gets a variant it
                 // can test, not an empty reference.
-                Object rsltado =com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rsltado == null)
+                Object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                 {
                     return DBNull.Value;
                 }
-                return rsltado;
+                return resultado;
 
             }
             catch (System.ServiceModel.FaultException e)
@@ -40,12 +40,12 @@ namespace KNmRpcosBD
                 // retries the call once. If the retry fails, that exception goes straight to the
                 // COM caller without being wrapped.
                 InicializaServer();
-                Object rsltado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rsltado == null)
+                Object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                 {
                     return DBNull.Value;
                 }
-                return rsltado;
+                return resultado;
 
             }
             catch (TimeoutException te)
@@ -53,7 +53,7 @@ namespace KNmRpcosBD
                 // The server may already have applied the changes, so they are not sent again:
                 // the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -158,7 +158,7 @@ namespace KNmRpcosBD
             catch (TimeoutException te)
             {
                 // A timeout is not retried here. It is reported with the fixed inactivity message.
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -184,7 +184,7 @@ namespace KNmRpcosBD
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -208,7 +208,7 @@ namespace KNmRpcosBD
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -232,7 +232,7 @@ namespace KNmRpcosBD
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -257,7 +257,7 @@ namespace KNmRpcosBD
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -340,11 +340,11 @@ namespace KNmRpcosBD
             {
                 // Generic does not reconnect. A dropped channel becomes a COMException that
                 // carries the exception type name and the fixed inactivity message.
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -363,11 +363,11 @@ namespace KNmRpcosBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -386,11 +386,11 @@ namespace KNmRpcosBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -413,11 +413,11 @@ namespace KNmRpcosBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -439,11 +439,11 @@ namespace KNmRpcosBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -463,11 +463,11 @@ namespace KNmRpcosBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
 
             catch (Exception e)
@@ -482,9 +482,9 @@ namespace KNmRpcosBD
             {
                 Object[] ListIN = (Object[])pDataIN;
                 Object[] ListOUT;
-                int rsltado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
+                int resultado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
                 pDataOUT = ListOUT;
-                return rsltado;
+                return resultado;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -497,15 +497,15 @@ namespace KNmRpcosBD
                 InicializaServer();
                 Object[] ListIN = (Object[])pDataIN;
                 Object[] ListOUT;
-                int rsltado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
+                int resultado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
 pDataOUT = ListOUT;
-                return rsltado;
+                return resultado;
             }
             catch (TimeoutException te)
             {
                 // The statement may already have run on the server, so it is not executed again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
 
             catch (Exception e)
@@ -516,7 +516,7 @@ pDataOUT = ListOUT;
         }
 
         //          Declaración de Variables Globales
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Session channel to the application server. It is null until Set_Appserver is called, and
         /// every call before then throws.
