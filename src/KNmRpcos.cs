@@ -498,7 +498,7 @@ namespace KNmRpcosBD
                 Object[] ListIN = (Object[])pDataIN;
                 Object[] ListOUT;
                 int resultado = com.EjecutarSQL(ListIN, out ListOUT, out pStError);
-pDataOUT = ListOUT;
+                pDataOUT = ListOUT;
                 return resultado;
             }
             catch (TimeoutException te)
@@ -512,8 +512,8 @@ pDataOUT = ListOUT;
             {
                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
-#endregion
         }
+        #endregion
 
         //          Declaración de Variables Globales
         string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
