@@ -7,14 +7,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the session channel to the application server: valueA is its host, valueB its port.
+    /// Opens the session channel to the application server at the given host and port.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmRpcosWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmRpcosWCF"));
             KnownTypesOperationBehavior.ApplyTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
